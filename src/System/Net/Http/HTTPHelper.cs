@@ -121,7 +121,7 @@ namespace System.Net.Http
 		static string Decode(string packet)
 		{
 			if (packet == null || packet == string.Empty)
-				packet = "{}";
+				return "{}";
 
 			string encryptedToken = createToken(uuid, seqNum);
 
@@ -132,7 +132,7 @@ namespace System.Net.Http
 		static string Decode(string packet, uint seqNum)
 		{
 			if (packet == null || packet == string.Empty)
-				packet = "{}";
+				return "{}";
 
 			string encryptedToken = createToken(uuid, seqNum);
 
